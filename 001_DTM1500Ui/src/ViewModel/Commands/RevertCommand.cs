@@ -1,0 +1,152 @@
+using System;
+using System.Windows.Input;
+using uDTM.Common;
+using uDTM.DataTypes;
+using uDTMBase.Common;
+using uFdiDtm.DeviceUI.Model;
+using System.Windows.Threading;
+namespace DTM1500.Ui.ViewModel.Commands
+{
+    /// <summary>
+    /// Discards the edits in the active edit context. It is enabled only while that context has
+    /// unsaved changes.
+    /// </summary>
+    class RevertCommand : ICommand, IDisposable
+    {
+        private EditContextManager deviceUiHostViewModel;
+        private Dispatcher dispatcher;
+        private EditContext _activeEditContext;
+        private ILogger _Log;
+
+        public event EventHandler CanExecuteChanged;
+
+        /// <summary>
+        /// The manager must not be null, because it is subscribed to right away.
+        /// </summary>
+        public RevertCommand(Dispatcher dispatcher, EditContextManager deviceUiHostViewModel, ILogger _Log)
+        {
+            this.deviceUiHostViewModel = deviceUiHostViewModel;
+            this.deviceUiHostViewModel.ActiveEditContextChanged += ActiveEditContextChanged;
+            this.dispatcher = dispatcher;
+            this._Log = _Log;
+        }
+
+        private void ActiveEditContextChanged(EditContext oldContext, EditContext newContext)
+        {
+            _Log.Info("RevertCommand (+) ActiveEditContextChanged");
+            if (oldContext != null)
+            {
+                oldContext.Changed -= EditContextChanged;
+            }
+            if (newContext != null)
+            {
+                newContext.Changed += EditContextChanged;
+            }
+            _activeEditContext = newContext;
+            RaiseCanExecuteChanged();
+            _Log.Info("RevertCommand (-) ActiveEditContextChanged");
+
+        }
+
+        private void EditContextChanged()
+        {
+            RaiseCanExecuteChanged();
+        }
+
+        /// <summary>
+        /// Invoked synchronously on the dispatcher so that WPF re-queries CanExecute on the UI
+        /// thread.
+        /// </summary>
+        private void RaiseCanExecuteChanged()
+        {
+            if (CanExecuteChanged != null)
+            {
+                dispatcher.Invoke(new Action(() =>
+                {
+                    if (CanExecuteChanged != null)
+                    {
+                        CanExecuteChanged(this, new EventArgs());
+                    }
+                }));
+            }
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            return (_activeEditContext != null && _activeEditContext.HasChanges);
+        }
+
+        /// <summary>
+        /// Shows the progress view, then reverts asynchronously. The view is hidden either in the
+        /// completion callback or, if BeginRevert throws, in the catch block.
+        /// </summary>
+        public void Execute(object parameter)
+        {
+            _Log.Info("RevertCommand (+) Execute");
+
+            if (_activeEditContext == null)
+            {
+                _Log.Error("RevertCommand::Execute:not able to load editContext manager.EditContextManager is null");
+                return;
+            }
+            _activeEditContext.DeviceUiHostViewModel.IsShowProgressView = true;
+            try
+            {
+                _activeEditContext.BeginRevert((asyncResult) =>
+                {
+                    try
+                    {
+                        // This callback reads _activeEditContext again. If the context changed
+                        // while the revert was running, EndRevert is called on the newer context.
+                        _activeEditContext.EndRevert(asyncResult);
+                    }
+                    catch (Exception ex)
+                    {
+                        _Log.Exception("RevertCommand::Execute:not able to load editContext manager.EditContextManager is null {ex.Message}", ex);
+                    }
+                    finally
+                    {
+                        _activeEditContext.DeviceUiHostViewModel.IsShowProgressView = false;
+                    }
+
+                }, null);
+            }
+            catch (Exception ex)
+            {
+                _Log.Error(string.Format("RevertCommand::Execute:EditContext's BeginRevert is failed \n {0}", ex.ToString()));
+                _activeEditContext.DeviceUiHostViewModel.IsShowProgressView = false;
+
+            }
+
+            _Log.Info("RevertCommand (-) Execute");
+
+        }
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            Dispose(true);
+        }
+
+        private void Dispose(bool isDisposable)
+        {
+            if (isDisposable)
+            {
+                if (deviceUiHostViewModel != null)
+                {
+                    deviceUiHostViewModel.ActiveEditContextChanged -= ActiveEditContextChanged;
+                    deviceUiHostViewModel = null;
+                }
+                if (_activeEditContext != null)
+                {
+                    _activeEditContext.Changed -= EditContextChanged;
+                    _activeEditContext = null;
+                }
+
+            }
+        }
+
+        #endregion
+    }
+}
