@@ -1,6 +1,5 @@
 using Fdi;
 using Fdi.DeviceAccess;
-using Fdi.Ui.Common;
 using Fdi.Ui.Common.Exceptions;
 using Fdi.Ui.Common.Utilities;
 using Fdi.Ui.DefaultUipManager;
@@ -9,8 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using uFDI.Infrastructure.Datatypes;
 using DtmUiFunction = Fdi.Dtm.Ui.IDtmUiFunction;
-using Fdi.Dtm.Ui.Common;
-using Fdi.Ui.Dtm.Extensions;
 
 namespace uFdi.UipHost
 {
@@ -432,8 +429,10 @@ namespace uFdi.UipHost
         {
             var uipSubscriptionId = GetUipSubscriptionId(subscriptionId);
             // Both the subscription id and the item ids are translated through the maps filled by
-            // the create and subscribe calls.
-            return _UipServiceProxy.BeginUnsubscribe(uipSubscriptionId, ToUFdiMonitoredItemIds(monitoredItemIds), callback, asyncState);
+            // the create and subscribe calls; the items are then removed from the map.
+            var uipMonitoredItemIds = ToUFdiMonitoredItemIds(monitoredItemIds);
+            UnregisterMoniterItemId(monitoredItemIds);
+            return _UipServiceProxy.BeginUnsubscribe(uipSubscriptionId, uipMonitoredItemIds, callback, asyncState);
         }
 
         /// <summary>

@@ -185,7 +185,7 @@ namespace uFdi.UipHost
                 case uFDI.Infrastructure.Datatypes.DataType.EUInfo:
                     // The display name is copied into a new LocalizedText. When it is missing, the
                     // unit is converted with a null text rather than being rejected.
-                    var euInfo = value.Value as Fdi.DataTypes.EUInfo;
+                    var euInfo = value.Value as uFDI.Infrastructure.Datatypes.EUInfo;
                     Fdi.DataTypes.LocalizedText text = null;
                     if (euInfo != null && euInfo.DisplayName != null)
                         text = new Fdi.DataTypes.LocalizedText(euInfo.DisplayName.Text, euInfo.DisplayName.Locale);
@@ -211,9 +211,9 @@ namespace uFdi.UipHost
                         );
                 case uFDI.Infrastructure.Datatypes.DataType.Range:
                     // Range dispatch depends on the runtime generic argument of the range object,
-                    // not on a tag. GetFdiRangeValueFromDmsRange receives value.Value cast to
-                    // DataValue, and null arrives there as null.
-                    return (value.Value as uFDI.Infrastructure.Datatypes.DataValue).GetFdiRangeValueFromDmsRange();
+                    // not on a tag. GetFdiRangeValueFromDmsRange receives the range value object
+                    // itself, as the Array and Enum cases read value itself.
+                    return value.GetFdiRangeValueFromDmsRange();
                 case uFDI.Infrastructure.Datatypes.DataType.Enum:
                     // A missing enum entry gives an empty EnumValue. Otherwise only the index and
                     // the label's text and locale are copied.
@@ -227,6 +227,19 @@ namespace uFdi.UipHost
                     // throws here, so new tags need a branch in this method.
                     throw new InvalidOperationException("Unknown Data Value type.");
             }
+        }
+
+        /// <summary>
+        /// Converts an uFDI specific LocalizedText to a Fdi LocalizedText.
+        /// </summary>
+        /// <remarks>If <paramref name="localizedText"/> is nothing then returns nothing.</remarks>
+        /// <param name="localizedText">LocalizedText to convert.</param>
+        /// <returns>Converted LocalizedText.</returns>
+        internal static Fdi.DataTypes.LocalizedText ToFdiLocalizedTextFromUFdiLocalizedText(this uFDI.Infrastructure.Datatypes.LocalizedText localizedText)
+        {
+            if (localizedText == null)
+                return null;
+            return new Fdi.DataTypes.LocalizedText(localizedText.Text, localizedText.Locale);
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Threading;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using uDTMBase.Common;
 using uDTM.DataTypes; 
 using uFdiDtm.DeviceUI.ViewModel;
 using uFdiDtm.DeviceUI.Model;
@@ -525,11 +524,15 @@ namespace DTM1500.Ui.ViewModel
         {
             if (isDisposable)
             {
-                // The Changed handler on _ActiveEditContext is not removed here.
                 if (_EditContextManager != null)
                 {
                     _EditContextManager.ActiveEditContextChanged -= ActiveEditContextChanged;
                     _EditContextManager = null;
+                }
+                if (_ActiveEditContext != null)
+                {
+                    _ActiveEditContext.Changed -= OnEditContextChanged;
+                    _ActiveEditContext = null;
                 }
                 CommStatusIcon = null; 
                 ChangesInDevice = null;

@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Input;
-using uDTM.Common;
-using uDTM.DataTypes;
 using uDTMBase.Common;
 using uFdiDtm.DeviceUI.Model;
 using System.Windows.Threading;
@@ -88,19 +86,19 @@ namespace DTM1500.Ui.ViewModel.Commands
                 _Log.Error("ApplyCommand::Execute:not able to load editContext manager.EditContextManager is null");
                 return;
             }
+            EditContext editContext = _activeEditContext;
 
-            _activeEditContext.DeviceUiHostViewModel.IsShowProgressView = true;
+            editContext.DeviceUiHostViewModel.IsShowProgressView = true;
 
             try
             {
-                _activeEditContext.BeginCommit((asyncResult) =>
+                editContext.BeginCommit((asyncResult) =>
                     {
                         try
                         {
-                            // This callback reads _activeEditContext again. If the active context
-                            // changed while the commit was running, EndCommit is called on the
-                            // newer context.
-                            _activeEditContext.EndCommit(asyncResult);
+                            // Ends the commit on the context it started on, even if the active
+                            // context has changed since.
+                            editContext.EndCommit(asyncResult);
                         }
                         catch (Exception ex)
                         {
@@ -108,7 +106,7 @@ namespace DTM1500.Ui.ViewModel.Commands
                         }
                         finally
                         {
-                            _activeEditContext.DeviceUiHostViewModel.IsShowProgressView = false;
+                            editContext.DeviceUiHostViewModel.IsShowProgressView = false;
                         }
 
                     }, null);
@@ -116,7 +114,7 @@ namespace DTM1500.Ui.ViewModel.Commands
             catch (Exception ex)
             {
                 _Log.Error(string.Format("ApplyCommand::Execute:EditContext's BeginCommit is failed \n {0}", ex.ToString()));
-                _activeEditContext.DeviceUiHostViewModel.IsShowProgressView = false;
+                editContext.DeviceUiHostViewModel.IsShowProgressView = false;
             }
             _Log.Info("ApplyCommand (-)  Execute");
         }

@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Input;
-using uDTM.Common;
-using uDTM.DataTypes;
 using uDTMBase.Common;
 using uFdiDtm.DeviceUI.Model;
 using System.Windows.Threading;
@@ -89,16 +87,17 @@ namespace DTM1500.Ui.ViewModel.Commands
                 _Log.Error("RevertCommand::Execute:not able to load editContext manager.EditContextManager is null");
                 return;
             }
-            _activeEditContext.DeviceUiHostViewModel.IsShowProgressView = true;
+            EditContext editContext = _activeEditContext;
+            editContext.DeviceUiHostViewModel.IsShowProgressView = true;
             try
             {
-                _activeEditContext.BeginRevert((asyncResult) =>
+                editContext.BeginRevert((asyncResult) =>
                 {
                     try
                     {
-                        // This callback reads _activeEditContext again. If the context changed
-                        // while the revert was running, EndRevert is called on the newer context.
-                        _activeEditContext.EndRevert(asyncResult);
+                        // Ends the revert on the context it started on, even if the active
+                        // context has changed since.
+                        editContext.EndRevert(asyncResult);
                     }
                     catch (Exception ex)
                     {
@@ -106,7 +105,7 @@ namespace DTM1500.Ui.ViewModel.Commands
                     }
                     finally
                     {
-                        _activeEditContext.DeviceUiHostViewModel.IsShowProgressView = false;
+                        editContext.DeviceUiHostViewModel.IsShowProgressView = false;
                     }
 
                 }, null);
@@ -114,7 +113,7 @@ namespace DTM1500.Ui.ViewModel.Commands
             catch (Exception ex)
             {
                 _Log.Error(string.Format("RevertCommand::Execute:EditContext's BeginRevert is failed \n {0}", ex.ToString()));
-                _activeEditContext.DeviceUiHostViewModel.IsShowProgressView = false;
+                editContext.DeviceUiHostViewModel.IsShowProgressView = false;
 
             }
 
