@@ -336,9 +336,13 @@ namespace UipService
         private void Cancel(string request, ulong transactionId)
         {
             var session = CurrentSession(request + " " + transactionId);
-            lock (session.CancelledTransactions)
+            CancellationTokenSource cancellation;
+            lock (session.Transactions)
             {
-                session.CancelledTransactions.Add(transactionId);
+                if (session.Transactions.TryGetValue(transactionId, out cancellation))
+                {
+                    cancellation.Cancel();
+                }
             }
         }
 
@@ -402,17 +406,26 @@ namespace UipService
         /// </summary>
         private IAsyncResult RunOnDevice<T>(HostSession session, ulong transactionId, Func<T> work, AsyncCallback callback, object asyncState)
         {
+            var cancellation = new CancellationTokenSource();
+            lock (session.Transactions)
+            {
+                session.Transactions[transactionId] = cancellation;
+            }
             return Run(() =>
             {
-                Thread.Sleep(DeviceLatency);
-                lock (session.CancelledTransactions)
+                try
                 {
-                    if (session.CancelledTransactions.Remove(transactionId))
+                    cancellation.Token.WaitHandle.WaitOne(DeviceLatency);
+                    cancellation.Token.ThrowIfCancellationRequested();
+                    return work();
+                }
+                finally
+                {
+                    lock (session.Transactions)
                     {
-                        throw new OperationCanceledException("Transaction " + transactionId + " was cancelled.");
+                        session.Transactions.Remove(transactionId);
                     }
                 }
-                return work();
             }, callback, asyncState);
         }
 
@@ -452,7 +465,7 @@ namespace UipService
             public string Id { get; }
             public IUipServiceCallbackContract Callback { get; }
             public Dictionary<SubscriptionId, Dictionary<MonitoredItemId, MonitoredItemSpecifier>> Subscriptions { get; } = new Dictionary<SubscriptionId, Dictionary<MonitoredItemId, MonitoredItemSpecifier>>();
-            public HashSet<ulong> CancelledTransactions { get; } = new HashSet<ulong>();
+            public Dictionary<ulong, CancellationTokenSource> Transactions { get; } = new Dictionary<ulong, CancellationTokenSource>();
             public bool InDirectAccess { get; set; }
         }
     }

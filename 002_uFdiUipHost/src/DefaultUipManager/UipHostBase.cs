@@ -167,6 +167,8 @@ namespace Fdi.Ui.DefaultUipManager
                     OnWindowClosed(window);
                 }
             });
+            // The process ends when Run returns, whatever windows are still open.
+            thread.IsBackground = true;
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
         }
