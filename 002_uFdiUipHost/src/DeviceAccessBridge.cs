@@ -627,20 +627,27 @@ namespace uFdi.UipHost
                 Fdi.DeviceAccess.SubscriptionId subscriptionId)
         {
             // The entry is added if it is missing and overwritten if it exists, so a service id
-            // that repeats maps to the newest Fdi id.
-            if (!_SubcriptionIDMap.ContainsKey(uipSubscriptionId))
-                _SubcriptionIDMap.Add(uipSubscriptionId, subscriptionId);
-            else
-                _SubcriptionIDMap[uipSubscriptionId] = subscriptionId;
+            // that repeats maps to the newest Fdi id. The maps are locked, because completions run
+            // on worker threads while the UIP calls in.
+            lock (_SubcriptionLock)
+            {
+                if (!_SubcriptionIDMap.ContainsKey(uipSubscriptionId))
+                    _SubcriptionIDMap.Add(uipSubscriptionId, subscriptionId);
+                else
+                    _SubcriptionIDMap[uipSubscriptionId] = subscriptionId;
+            }
         }
 
         // Unregisters the uipSubscriptionId into the dictionary if exist before.
         private void UnregisterSubscriptionId(uFDI.Infrastructure.DeviceAccess.SubscriptionId uipSubscriptionId)
         {
             // Removing an id that is not present does nothing.
-            if (_SubcriptionIDMap.ContainsKey(uipSubscriptionId))
+            lock (_SubcriptionLock)
             {
-                _SubcriptionIDMap.Remove(uipSubscriptionId);
+                if (_SubcriptionIDMap.ContainsKey(uipSubscriptionId))
+                {
+                    _SubcriptionIDMap.Remove(uipSubscriptionId);
+                }
             }
         }
 
@@ -655,7 +662,10 @@ namespace uFdi.UipHost
             }
             // This is a reverse lookup by value that scans every entry. An id that was never
             // registered yields the Key of a default KeyValuePair rather than throwing.
-            return _SubcriptionIDMap?.FirstOrDefault(s => s.Value.Equals(subscriptionId)).Key;
+            lock (_SubcriptionLock)
+            {
+                return _SubcriptionIDMap?.FirstOrDefault(s => s.Value.Equals(subscriptionId)).Key;
+            }
 
         }
 
@@ -668,25 +678,28 @@ namespace uFdi.UipHost
                 throw new ArgumentNullException(nameof(uipSubscriptionResult));
             }
 
-            uipSubscriptionResult.ForEach(sr =>
+            lock (_SubcriptionLock)
             {
-                // Null results and results without an item id are skipped. ToFdiSubscribeResult
-                // skips the same entries, so every converted entry has a mapping.
-                if (sr != null && sr.MonitoredItemId != null)
+                uipSubscriptionResult.ForEach(sr =>
                 {
-                    // Each service item id gets a new Fdi id. If an entry already exists it is
-                    // replaced, so an Fdi id handed out earlier for that item no longer maps back
-                    // to it.
-                    if (!_MoniterItemIdMap.ContainsKey(sr.MonitoredItemId))
+                    // Null results and results without an item id are skipped. ToFdiSubscribeResult
+                    // skips the same entries, so every converted entry has a mapping.
+                    if (sr != null && sr.MonitoredItemId != null)
                     {
-                        _MoniterItemIdMap.Add(sr.MonitoredItemId, new Fdi.DeviceAccess.MonitoredItemId());
+                        // Each service item id gets a new Fdi id. If an entry already exists it is
+                        // replaced, so an Fdi id handed out earlier for that item no longer maps back
+                        // to it.
+                        if (!_MoniterItemIdMap.ContainsKey(sr.MonitoredItemId))
+                        {
+                            _MoniterItemIdMap.Add(sr.MonitoredItemId, new Fdi.DeviceAccess.MonitoredItemId());
+                        }
+                        else
+                        {
+                            _MoniterItemIdMap[sr.MonitoredItemId] = new Fdi.DeviceAccess.MonitoredItemId();
+                        }
                     }
-                    else
-                    {
-                        _MoniterItemIdMap[sr.MonitoredItemId] = new Fdi.DeviceAccess.MonitoredItemId();
-                    }
-                }
-            });
+                });
+            }
         }
         // Unregisters the fdiMonitoredItemId  into the dictionary if exist before.
         private void UnregisterMoniterItemId(FdiList<Fdi.DeviceAccess.MonitoredItemId> fdiMoniterItemId)
@@ -696,23 +709,26 @@ namespace uFdi.UipHost
                 throw new ArgumentNullException(nameof(fdiMoniterItemId));
             }
 
-            // Working from a snapshot lets entries be removed from the live map while this list is
-            // searched.
-            List<KeyValuePair<uFDI.Infrastructure.DeviceAccess.MonitoredItemId, Fdi.DeviceAccess.MonitoredItemId>> lstMoniterItem = _MoniterItemIdMap.ToList();
-
-            fdiMoniterItemId.ForEach(m =>
+            lock (_SubcriptionLock)
             {
-                if (m != null)
+                // Working from a snapshot lets entries be removed from the live map while this list is
+                // searched.
+                List<KeyValuePair<uFDI.Infrastructure.DeviceAccess.MonitoredItemId, Fdi.DeviceAccess.MonitoredItemId>> lstMoniterItem = _MoniterItemIdMap.ToList();
+
+                fdiMoniterItemId.ForEach(m =>
                 {
-                    // The match is by value. An id that is not found gives a null key and is left
-                    // alone.
-                    var key = lstMoniterItem.FirstOrDefault(s => s.Value.Equals(m)).Key;
-                    if (key != null)
+                    if (m != null)
                     {
-                        _MoniterItemIdMap.Remove(key);
+                        // The match is by value. An id that is not found gives a null key and is left
+                        // alone.
+                        var key = lstMoniterItem.FirstOrDefault(s => s.Value.Equals(m)).Key;
+                        if (key != null)
+                        {
+                            _MoniterItemIdMap.Remove(key);
+                        }
                     }
-                }
-            });
+                });
+            }
         }
 
         // Converts Fdi MonitoredItemIds to the corresponding Uip MonitoredItemIds.
@@ -723,16 +739,19 @@ namespace uFdi.UipHost
                 throw new ArgumentNullException(nameof(monitoredItemIds));
             }
             var uipMoniterItemIds = new uDTMList<uFDI.Infrastructure.DeviceAccess.MonitoredItemId>();
-            monitoredItemIds.ForEach(m =>
+            lock (_SubcriptionLock)
             {
-                if (m != null)
+                monitoredItemIds.ForEach(m =>
                 {
-                    // An Fdi id with no mapping adds the default key instead of being dropped.
-                    // Null ids are skipped, so the output can have fewer entries than the input.
-                    var uipMoniterItemId = _MoniterItemIdMap.FirstOrDefault(mId => mId.Value.Equals(m)).Key;
-                    uipMoniterItemIds.Add(uipMoniterItemId);
-                }
-            });
+                    if (m != null)
+                    {
+                        // An Fdi id with no mapping adds the default key instead of being dropped.
+                        // Null ids are skipped, so the output can have fewer entries than the input.
+                        var uipMoniterItemId = _MoniterItemIdMap.FirstOrDefault(mId => mId.Value.Equals(m)).Key;
+                        uipMoniterItemIds.Add(uipMoniterItemId);
+                    }
+                });
+            }
             return uipMoniterItemIds;
         }
 
@@ -749,17 +768,20 @@ namespace uFdi.UipHost
             var fdiSubscribeResults = new FdiList<Fdi.DeviceAccess.SubscribeResult>();
             // The returned list can be shorter than the service list, because null entries and
             // entries without an item id are dropped.
-            uipHostSubscribeResult.ForEach(sr =>
+            lock (_SubcriptionLock)
             {
-                if (sr != null && sr.MonitoredItemId != null)
+                uipHostSubscribeResult.ForEach(sr =>
                 {
-                    // The indexer throws KeyNotFoundException for an item id that
-                    // RegisterMoniterItemId did not add.
-                    var fdiMonitoredItemId = _MoniterItemIdMap?[sr.MonitoredItemId];
-                    var subscribeResult = new Fdi.DeviceAccess.SubscribeResult(sr.ResultCode, fdiMonitoredItemId, sr.RevisedSamplingInterval);
-                    fdiSubscribeResults.Add(subscribeResult);
-                }
-            });
+                    if (sr != null && sr.MonitoredItemId != null)
+                    {
+                        // The indexer throws KeyNotFoundException for an item id that
+                        // RegisterMoniterItemId did not add.
+                        var fdiMonitoredItemId = _MoniterItemIdMap?[sr.MonitoredItemId];
+                        var subscribeResult = new Fdi.DeviceAccess.SubscribeResult(sr.ResultCode, fdiMonitoredItemId, sr.RevisedSamplingInterval);
+                        fdiSubscribeResults.Add(subscribeResult);
+                    }
+                });
+            }
             return fdiSubscribeResults;
         }
 

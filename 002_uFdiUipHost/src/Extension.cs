@@ -184,12 +184,13 @@ namespace uFdi.UipHost
                     return new Fdi.DataTypes.AccessRightsValue((Fdi.DataTypes.AccessRight)value.Value);
                 case uFDI.Infrastructure.Datatypes.DataType.EUInfo:
                     // The display name is copied into a new LocalizedText. When it is missing, the
-                    // unit is converted with a null text rather than being rejected.
+                    // unit is converted with a null text rather than being rejected; a missing unit
+                    // info stays null.
                     var euInfo = value.Value as uFDI.Infrastructure.Datatypes.EUInfo;
                     Fdi.DataTypes.LocalizedText text = null;
                     if (euInfo != null && euInfo.DisplayName != null)
                         text = new Fdi.DataTypes.LocalizedText(euInfo.DisplayName.Text, euInfo.DisplayName.Locale);
-                    return new Fdi.DataTypes.EUInfoValue(new Fdi.DataTypes.EUInfo(euInfo.UnitId, text));
+                    return new Fdi.DataTypes.EUInfoValue(euInfo == null ? null : new Fdi.DataTypes.EUInfo(euInfo.UnitId, text));
                 case uFDI.Infrastructure.Datatypes.DataType.LocalizedText:
                     // A missing localized text becomes an empty LocalizedTextValue instead of
                     // null, so callers always get an object for this tag.
@@ -540,7 +541,7 @@ namespace uFdi.UipHost
                     uFDI.Infrastructure.Datatypes.LocalizedText localizedText = null;
                     if (euInfo != null && euInfo.DisplayName != null)
                         localizedText = new uFDI.Infrastructure.Datatypes.LocalizedText(euInfo.DisplayName.Text, euInfo.DisplayName.Locale);
-                    return new uFDI.Infrastructure.Datatypes.EUInfoValue(new uFDI.Infrastructure.Datatypes.EUInfo(euInfo.UnitId, localizedText));
+                    return new uFDI.Infrastructure.Datatypes.EUInfoValue(euInfo == null ? null : new uFDI.Infrastructure.Datatypes.EUInfo(euInfo.UnitId, localizedText));
                 case Fdi.DataTypes.DataType.LocalizedText:
                     // A missing localized text becomes an empty LocalizedTextValue rather than
                     // null.
