@@ -520,9 +520,9 @@ namespace DTM1500.Ui.ViewModel
         /// Unhooks from the manager and releases icons and references. Any Update call made after
         /// this throws, because _Dispatcher becomes null.
         /// </summary>
-        private void Dispose(bool isDisposable)
+        private void Dispose(bool disposing)
         {
-            if (isDisposable)
+            if (disposing)
             {
                 if (_EditContextManager != null)
                 {

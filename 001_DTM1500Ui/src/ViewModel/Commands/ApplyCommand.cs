@@ -21,12 +21,12 @@ namespace DTM1500.Ui.ViewModel.Commands
         /// <summary>
         /// editContextManager must not be null, because it is subscribed to right away.
         /// </summary>
-        public ApplyCommand(Dispatcher dispatcher, EditContextManager editContextManager, ILogger _Log)
+        public ApplyCommand(Dispatcher dispatcher, EditContextManager editContextManager, ILogger log)
         {
             this.editContextManager = editContextManager;
             this.editContextManager.ActiveEditContextChanged += ActiveEditContextChanged;
             this.dispatcher = dispatcher;
-            this._Log = _Log;
+            _Log = log;
         }
 
         private void ActiveEditContextChanged(EditContext oldContext, EditContext newContext)
@@ -125,9 +125,9 @@ namespace DTM1500.Ui.ViewModel.Commands
             Dispose(true);
         }
 
-        private void Dispose(bool isDisposable)
+        private void Dispose(bool disposing)
         {
-            if (isDisposable)
+            if (disposing)
             {
                 if (editContextManager != null)
                 {

@@ -11,7 +11,7 @@ namespace DTM1500.Ui.ViewModel.Commands
     /// </summary>
     class RevertCommand : ICommand, IDisposable
     {
-        private EditContextManager deviceUiHostViewModel;
+        private EditContextManager editContextManager;
         private Dispatcher dispatcher;
         private EditContext _activeEditContext;
         private ILogger _Log;
@@ -21,12 +21,12 @@ namespace DTM1500.Ui.ViewModel.Commands
         /// <summary>
         /// The manager must not be null, because it is subscribed to right away.
         /// </summary>
-        public RevertCommand(Dispatcher dispatcher, EditContextManager deviceUiHostViewModel, ILogger _Log)
+        public RevertCommand(Dispatcher dispatcher, EditContextManager editContextManager, ILogger log)
         {
-            this.deviceUiHostViewModel = deviceUiHostViewModel;
-            this.deviceUiHostViewModel.ActiveEditContextChanged += ActiveEditContextChanged;
+            this.editContextManager = editContextManager;
+            this.editContextManager.ActiveEditContextChanged += ActiveEditContextChanged;
             this.dispatcher = dispatcher;
-            this._Log = _Log;
+            _Log = log;
         }
 
         private void ActiveEditContextChanged(EditContext oldContext, EditContext newContext)
@@ -128,14 +128,14 @@ namespace DTM1500.Ui.ViewModel.Commands
             Dispose(true);
         }
 
-        private void Dispose(bool isDisposable)
+        private void Dispose(bool disposing)
         {
-            if (isDisposable)
+            if (disposing)
             {
-                if (deviceUiHostViewModel != null)
+                if (editContextManager != null)
                 {
-                    deviceUiHostViewModel.ActiveEditContextChanged -= ActiveEditContextChanged;
-                    deviceUiHostViewModel = null;
+                    editContextManager.ActiveEditContextChanged -= ActiveEditContextChanged;
+                    editContextManager = null;
                 }
                 if (_activeEditContext != null)
                 {
