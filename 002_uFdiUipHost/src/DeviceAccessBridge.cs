@@ -12,8 +12,8 @@ using DtmUiFunction = Fdi.Dtm.Ui.IDtmUiFunction;
 namespace uFdi.UipHost
 {
     /// <summary>
-    /// This class acts as a translator for all meesage. Fdi server does not need to have knowledge about all Uip Versionons
-    /// This class stands between and transalte the message to respective Uip Versionon. 
+    /// This class acts as a translator for all messages. Fdi server does not need to have knowledge about all Uip versions
+    /// This class stands between and translates the message to respective Uip version. 
     /// It also act as bridge for client side for data change
     /// </summary>
     /// <typeparam name="TUipService"></typeparam>
@@ -59,7 +59,7 @@ namespace uFdi.UipHost
             Version = new Version(uipVersion.Major, uipVersion.Minor, uipVersion.Build);
         }
 
-        #region Properites  
+        #region Properties  
         /// <summary>
         /// Reference of IAccessControl Interface
         /// </summary>
@@ -147,7 +147,7 @@ namespace uFdi.UipHost
         }
 
         /// <summary>
-        /// Initiates an asynchronous request to retrive the sub nodes of a given node or,
+        /// Initiates an asynchronous request to retrieve the sub nodes of a given node or,
         /// information about the node itself from within the device support.
         /// </summary>
         /// <param name="nodeToBrowse"></param>
@@ -203,7 +203,7 @@ namespace uFdi.UipHost
         }
 
         /// <summary>
-        /// Returns the results of aprevious Browse request for sub nodes.
+        /// Returns the results of a previous Browse request for sub nodes.
         /// </summary>
         /// <param name="asyncResult"></param>
         /// <returns></returns>
@@ -622,7 +622,7 @@ namespace uFdi.UipHost
         }
 
         // Registers the uipSubscriptionId and fdiSubscriptionId into the dictionary if does not exist or update
-        // the entery before.
+        // the entry before.
         private void RegisterSubscriptionId(uFDI.Infrastructure.DeviceAccess.SubscriptionId uipSubscriptionId,
                 Fdi.DeviceAccess.SubscriptionId subscriptionId)
         {
@@ -670,7 +670,7 @@ namespace uFdi.UipHost
         }
 
         // Registers the fdiMonitoredItemId and uipMonitoredItemId into the dictionary if does not exist or update
-        // the entery before.
+        // the entry before.
         private void RegisterMoniterItemId(uDTMList<uFDI.Infrastructure.DeviceAccess.SubscribeResult> uipSubscriptionResult)
         {
             if (uipSubscriptionResult == null)

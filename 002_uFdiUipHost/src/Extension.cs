@@ -208,7 +208,7 @@ namespace uFdi.UipHost
                     // enums are converted too. Any unsupported element type throws and aborts the
                     // whole array.
                     return new Fdi.DataTypes.ArrayValue<Fdi.DataTypes.DataValue>(
-                        arrayValue.Value.Select(fdiDataValue => fdiDataValue.ToFdiDataValue()).ToArray()
+                        arrayValue.Value.Select(uFdiDataValue => uFdiDataValue.ToFdiDataValue()).ToArray()
                         );
                 case uFDI.Infrastructure.Datatypes.DataType.Range:
                     // Range dispatch depends on the runtime generic argument of the range object,
@@ -244,9 +244,9 @@ namespace uFdi.UipHost
         }
 
         /// <summary>
-        ///     Gets the equivallent Fdi value from the Dms Value.
+        ///     Gets the equivalent Fdi value from the Dms Value.
         /// </summary>
-        /// <param name="dataValue">The data value represent the value to get equivallent of.</param>
+        /// <param name="dataValue">The data value represent the value to get equivalent of.</param>
         /// <returns>The equivalent Fdi Range DataValue of the given DMS DataValue.</returns>
         internal static Fdi.DataTypes.DataValue GetFdiRangeValueFromDmsRange(this uFDI.Infrastructure.Datatypes.DataValue dataValue)
         {
@@ -465,7 +465,7 @@ namespace uFdi.UipHost
             if (writeSpecifiers == null)
                 throw new ArgumentNullException("writeSpecifiers");
 
-            var rangeWriteSpecifiers = new uFDI.Infrastructure.Datatypes.uDTMList<uFDI.Infrastructure.DeviceAccess.WriteSpecifier>();
+            var uFdiWriteSpecifiers = new uFDI.Infrastructure.Datatypes.uDTMList<uFDI.Infrastructure.DeviceAccess.WriteSpecifier>();
             foreach (Fdi.DeviceAccess.WriteSpecifier writeSpec in writeSpecifiers)
             {
                 if (writeSpec != null)
@@ -475,10 +475,10 @@ namespace uFdi.UipHost
                         range = new uFDI.Infrastructure.DeviceAccess.ArrayIndexRange(writeSpec.Range.StartIndex, writeSpec.Range.EndIndex);
                     // Node and value are both converted with null pass-through, so a write entry
                     // with no node or no value is still sent with nulls.
-                    rangeWriteSpecifiers.Add(new uFDI.Infrastructure.DeviceAccess.WriteSpecifier(writeSpec.Node.ToUFdiNodeSpecifier(), writeSpec.Value.ToUFdiDataValue(), range));
+                    uFdiWriteSpecifiers.Add(new uFDI.Infrastructure.DeviceAccess.WriteSpecifier(writeSpec.Node.ToUFdiNodeSpecifier(), writeSpec.Value.ToUFdiDataValue(), range));
                 }
             }
-            return rangeWriteSpecifiers;
+            return uFdiWriteSpecifiers;
         }
 
         /// <summary>
@@ -627,7 +627,7 @@ namespace uFdi.UipHost
             return uFdiAuditTrailNotifications;
         }
 
-        #endregion AudiTrail
+        #endregion AuditTrail
 
         #region Frame
 
@@ -732,19 +732,19 @@ namespace uFdi.UipHost
         /// <summary>
         /// Converts the specified ulib class InitExportResponse to FDI InitExportResponse.
         /// </summary>
-        /// <param name="importResponse">uFDI class to be converted.</param>
+        /// <param name="exportResponse">uFDI class to be converted.</param>
         /// <returns>Returns converted Fdi type.</returns>
-        internal static Fdi.Frame.ImportExport.InitExportResponse ToFdiInitExportResponse(this uFDI.Infrastructure.Frame.ImportExport.InitExportResponse importResponse)
+        internal static Fdi.Frame.ImportExport.InitExportResponse ToFdiInitExportResponse(this uFDI.Infrastructure.Frame.ImportExport.InitExportResponse exportResponse)
         {
             // A null response throws for the same reason as on import.
-            if (importResponse == null)
-                throw new ArgumentNullException("importResponse");
+            if (exportResponse == null)
+                throw new ArgumentNullException("exportResponse");
 
             return new Fdi.Frame.ImportExport.InitExportResponse()
             {
-                FileHandle = importResponse.FileHandle,
-                FullyQualifiedFileName = importResponse.FullyQualifiedFileName,
-                SelectedFilterIndex = importResponse.SelectedFilterIndex
+                FileHandle = exportResponse.FileHandle,
+                FullyQualifiedFileName = exportResponse.FullyQualifiedFileName,
+                SelectedFilterIndex = exportResponse.SelectedFilterIndex
             };
         }
 
